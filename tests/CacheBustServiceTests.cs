@@ -1,0 +1,70 @@
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Solroren.CacheBust.Services;
+
+namespace Solroren.CacheBust.Tests
+{
+    /// <summary>
+    /// Runs the library as the example app joins it, and takes the service from its container.
+    /// </summary>
+    public class CacheBustServiceTests : IClassFixture<WebApplicationFactory<Program>>
+    {
+        private readonly WebApplicationFactory<Program> _factory;
+
+        public CacheBustServiceTests(WebApplicationFactory<Program> factory)
+        {
+            _factory = factory;
+        }
+
+        /// <summary>
+        /// The last write time, in ticks, of a file under the example's web root.
+        /// </summary>
+        internal static long Ticks(WebApplicationFactory<Program> factory, string rootRelativePath)
+        {
+            var webRoot = factory.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath;
+            return File.GetLastWriteTime(Path.Combine(webRoot, rootRelativePath)).Ticks;
+        }
+
+        [Fact]
+        public async Task PathModeStampsTheFolderAndTheStampedPathIsServed()
+        {
+            var service = _factory.Services.GetRequiredService<ICacheBustService>();
+
+            var stamped = service.FingerPrint("/css/site.css");
+
+            Assert.Equal($"/css/v-{Ticks(_factory, "css/site.css")}/site.css", stamped);
+            var response = await _factory.CreateClient().GetAsync(stamped);
+            Assert.Equal(200, (int)response.StatusCode);
+            Assert.Equal("body { font-family: sans-serif; }\n", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public void QueryModeAppendsTheStampAsQuery()
+        {
+            var factory = _factory.WithWebHostBuilder(b => b.UseSetting("Solroren.CacheBust:Mode", "query"));
+            var service = factory.Services.GetRequiredService<ICacheBustService>();
+
+            Assert.Equal($"/js/site.js?v={Ticks(factory, "js/site.js")}", service.FingerPrint("/js/site.js"));
+        }
+
+        [Theory]
+        [InlineData("Enabled", "false")]
+        [InlineData("Mode", "Path")]
+        public void DisabledOrUnknownModeLeavesThePathUnchanged(string key, string value)
+        {
+            var factory = _factory.WithWebHostBuilder(b => b.UseSetting("Solroren.CacheBust:" + key, value));
+            var service = factory.Services.GetRequiredService<ICacheBustService>();
+
+            Assert.Equal("/css/site.css", service.FingerPrint("/css/site.css"));
+        }
+
+        [Fact]
+        public void MissingFileThrows()
+        {
+            var service = _factory.Services.GetRequiredService<ICacheBustService>();
+
+            Assert.Throws<FileNotFoundException>(() => service.FingerPrint("/css/missing.css"));
+        }
+    }
+}
