@@ -40,6 +40,19 @@ namespace Solroren.CacheBust.Tests
         }
 
         [Fact]
+        public async Task WebRootFileWithoutLeadingSlashIsStampedAndServed()
+        {
+            var service = _factory.Services.GetRequiredService<ICacheBustService>();
+
+            var stamped = service.FingerPrint("print.css");
+
+            Assert.Equal($"/v-{Ticks(_factory, "print.css")}/print.css", stamped);
+            var response = await _factory.CreateClient().GetAsync(stamped);
+            Assert.Equal(200, (int)response.StatusCode);
+            Assert.Equal("@media print { body { color: black; } }\n", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
         public void QueryModeAppendsTheStampAsQuery()
         {
             var factory = _factory.WithWebHostBuilder(b => b.UseSetting("Solroren.CacheBust:Mode", "query"));

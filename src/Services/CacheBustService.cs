@@ -122,8 +122,8 @@ namespace Solroren.CacheBust.Services
                 else
                 { 
                     // With no folder part, the stamp becomes the first segment, e.g. "site.css"
-                    // becomes "/v-{ticks}site.css".
-                    cached = $"/v-{fileInfo.Ticks}{rootRelativePath}";
+                    // and "/site.css" both become "/v-{ticks}/site.css".
+                    cached = $"/v-{fileInfo.Ticks}/{rootRelativePath.TrimStart('/')}";
                 }
             }
 
