@@ -26,30 +26,19 @@ namespace Solroren.CacheBust.Tests
             return File.GetLastWriteTime(Path.Combine(webRoot, rootRelativePath)).Ticks;
         }
 
-        [Fact]
-        public async Task PathModeStampsTheFolderAndTheStampedPathIsServed()
+        [Theory]
+        [InlineData("/css/site.css", "/css/v-{0}/site.css", "body { font-family: sans-serif; }\n")]
+        [InlineData("print.css", "/v-{0}/print.css", "@media print { body { color: black; } }\n")]
+        public async Task PathModeStampsThePathAndTheStampedPathIsServed(string path, string expected, string text)
         {
             var service = _factory.Services.GetRequiredService<ICacheBustService>();
 
-            var stamped = service.FingerPrint("/css/site.css");
+            var stamped = service.FingerPrint(path);
 
-            Assert.Equal($"/css/v-{Ticks(_factory, "css/site.css")}/site.css", stamped);
+            Assert.Equal(string.Format(expected, Ticks(_factory, path.TrimStart('/'))), stamped);
             var response = await _factory.CreateClient().GetAsync(stamped);
             Assert.Equal(200, (int)response.StatusCode);
-            Assert.Equal("body { font-family: sans-serif; }\n", await response.Content.ReadAsStringAsync());
-        }
-
-        [Fact]
-        public async Task WebRootFileWithoutLeadingSlashIsStampedAndServed()
-        {
-            var service = _factory.Services.GetRequiredService<ICacheBustService>();
-
-            var stamped = service.FingerPrint("print.css");
-
-            Assert.Equal($"/v-{Ticks(_factory, "print.css")}/print.css", stamped);
-            var response = await _factory.CreateClient().GetAsync(stamped);
-            Assert.Equal(200, (int)response.StatusCode);
-            Assert.Equal("@media print { body { color: black; } }\n", await response.Content.ReadAsStringAsync());
+            Assert.Equal(text, await response.Content.ReadAsStringAsync());
         }
 
         [Fact]
