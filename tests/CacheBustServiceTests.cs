@@ -41,13 +41,15 @@ namespace Solroren.CacheBust.Tests
             Assert.Equal(text, await response.Content.ReadAsStringAsync());
         }
 
-        [Fact]
-        public void QueryModeAppendsTheStampAsQuery()
+        [Theory]
+        [InlineData("/js/site.js", "/js/site.js?v={0}")]
+        [InlineData("/js/site.js?x=1", "/js/site.js?x=1&v={0}")]
+        public void QueryModeAppendsTheStampAsQuery(string path, string expected)
         {
             var factory = _factory.WithWebHostBuilder(b => b.UseSetting("Solroren.CacheBust:Mode", "query"));
             var service = factory.Services.GetRequiredService<ICacheBustService>();
 
-            Assert.Equal($"/js/site.js?v={Ticks(factory, "js/site.js")}", service.FingerPrint("/js/site.js"));
+            Assert.Equal(string.Format(expected, Ticks(factory, "js/site.js")), service.FingerPrint(path));
         }
 
         [Theory]

@@ -90,14 +90,14 @@ namespace Solroren.CacheBust.Services
 
 
             // A leading slash is dropped because Path.Combine would return the second argument
-            // alone if it were rooted.
+            // alone if it were rooted. A query string is not part of the file name.
             if (rootRelativePath.StartsWith("/"))
             {
-                fileFullname = Path.Combine(baseDirectory, rootRelativePath.Substring(1));
+                fileFullname = Path.Combine(baseDirectory, rootRelativePath.Split('?')[0].Substring(1));
             }
             else
             {
-                fileFullname = Path.Combine(baseDirectory, rootRelativePath);
+                fileFullname = Path.Combine(baseDirectory, rootRelativePath.Split('?')[0]);
             }
 
             // A missing file throws instead of returning the path; the view components catch this
