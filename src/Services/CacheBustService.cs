@@ -107,7 +107,7 @@ namespace Solroren.CacheBust.Services
                 throw new FileNotFoundException(string.Format(FileNotFoundTemplate, rootRelativePath), fileFullname);
             }
 
-            var fileInfo = File.GetLastWriteTime(fileFullname);
+            var lastWriteTime = File.GetLastWriteTime(fileFullname);
 
             if (_cacheBustOptions.Mode == "path")
             {
@@ -117,13 +117,13 @@ namespace Solroren.CacheBust.Services
                 int i = rootRelativePath.LastIndexOf('/');
                 if (i > 0)
                 {
-                    return rootRelativePath.Insert(i, $"/v-{fileInfo.Ticks}");
+                    return rootRelativePath.Insert(i, $"/v-{lastWriteTime.Ticks}");
                 }
                 else
                 { 
                     // With no folder part, the stamp becomes the first segment, e.g. "site.css"
                     // and "/site.css" both become "/v-{ticks}/site.css".
-                    cached = $"/v-{fileInfo.Ticks}/{rootRelativePath.TrimStart('/')}";
+                    cached = $"/v-{lastWriteTime.Ticks}/{rootRelativePath.TrimStart('/')}";
                 }
             }
 
@@ -139,7 +139,7 @@ namespace Solroren.CacheBust.Services
                 {
                     cached += "?v=";
                 }
-                cached += fileInfo.Ticks.ToString();
+                cached += lastWriteTime.Ticks.ToString();
             }
 
             // Any mode other than "path" or "query" leaves the path unchanged.
