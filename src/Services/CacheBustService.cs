@@ -21,7 +21,7 @@ namespace Solroren.CacheBust.Services
             _environment = environment;
             _cacheBustOptions = new CacheBustOptions();
             configuration
-                .GetSection("Solroren.CacheBust")
+                .GetSection(CacheBustOptions.SectionName)
                 .Bind(_cacheBustOptions);
 
         }
