@@ -105,17 +105,17 @@ namespace Solroren.CacheBust.Components.Script
 
             if (Async)
             {
-                attributes.Add($"async");
+                attributes.Add("async");
             }
 
             if (Defer)
             {
-                attributes.Add($"defer");
+                attributes.Add("defer");
             }
 
             if (NoModule)
             {
-                attributes.Add($"nomodule");
+                attributes.Add("nomodule");
             }
 
 
